@@ -225,6 +225,31 @@ public partial class MibManager : IMibManager
     }
 
     /// <summary>
+    /// Parse the library files not loaded yet, then generate the tree again, which resolves the next
+    /// level of missing imports the same way. With no new file nothing can change.
+    /// </summary>
+    /// <param name="files"></param>
+    /// <param name="message"></param>
+    /// <exception cref="ParseException"></exception>
+    private void LoadModules(List<string> files, string message)
+    {
+        var newFiles = files.Where(file => !LoadedModules.Contains(file)).ToList();
+        if (newFiles.Count == 0)
+        {
+            Initialize();
+            throw new ParseException(message ?? "");
+        }
+
+        foreach (var file in newFiles)
+        {
+            LoadedModules.Add(file);
+            ProcessMIB(file);
+        }
+
+        GenerateNodes();
+    }
+
+    /// <summary>
     /// From the name of a Module, you search for all the MIB files associated.
     /// </summary>
     /// <param name="dependencies"></param>
