@@ -492,7 +492,7 @@ public class MibNodes : Collection<MibNode>
                 {
                     var close = text.IndexOf("--", i + 2, StringComparison.Ordinal);
                     var line = text.IndexOfAny(['\r', '\n'], i + 2);
-                    i = close < 0 ? line < 0 ? text.Length : line : line < 0 ? close + 2 : Math.Min(close + 2, line);
+                    i = Math.Min(close < 0 ? text.Length : close + 2, line < 0 ? text.Length : line);
                     continue;
                 }
 
