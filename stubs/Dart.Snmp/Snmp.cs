@@ -63,7 +63,7 @@ public class Variable
     }
 
     public string? Id { get; }
-    public object? Value { get; set; }
+    public object? Value { get; }
 }
 
 /// <summary>
