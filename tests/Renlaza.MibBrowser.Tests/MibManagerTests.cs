@@ -55,7 +55,11 @@ public class MibManagerTests
             {{ObjectType("importTestName", "DisplayString (SIZE (0..32))", "importTest 2")}}
             """);
 
-        MibManager.LoadMibFiles([file]);
+        // Another program holds the file open for reading while it loads.
+        using (File.Open(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+        {
+            MibManager.LoadMibFiles([file]);
+        }
 
         Assert.Contains("IMPORT-TEST-MIB", MibManager.GetAllModules());
         var nodes = MibManager.GetMibNodes("IMPORT-TEST-MIB");

@@ -24,9 +24,11 @@ public class StringExtensionTests
     }
 
     [Fact]
-    public void GetEnumValues_NumbersLabelsInOrder()
+    public void GetEnumValues_KeysLabelsByDeclaredNumbers()
     {
         Assert.Equal(new Dictionary<string, string> { ["1"] = "up", ["2"] = "down" }, "INTEGER { up(1), down(2) }".GetEnumValues());
+        Assert.Equal(new Dictionary<string, string> { ["0"] = "other", ["1"] = "up", ["3"] = "testing" },
+                     "INTEGER { other(0), up(1), testing(3) }".GetEnumValues());
         Assert.Null("Integer32".GetEnumValues());
     }
 }

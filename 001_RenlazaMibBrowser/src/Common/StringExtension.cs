@@ -16,8 +16,8 @@ public static class StringExtension
         var cleanedStr = string.Empty;
         // Drops punctuation together with the digits and parentheses after it. For example,
         // "INTEGER { up(1), down(2) }" becomes "INTEGER  up down ". Splitting and removing the
-        // empty pieces and the first word leaves up and down, keyed "1" and "2" by position, not
-        // by the numbers written.
+        // empty pieces and the first word leaves up and down, each keyed by the number written
+        // after it in the syntax, or by its position when it has none.
         cleanedStr = Regex.Replace(sintax, @"[^0-9a-zA-Z: -]+[(0-9)]*", "");
         var pieces = cleanedStr.Split(" ");
         // Two pieces or fewer return null, not an empty dictionary.
@@ -28,7 +28,9 @@ public static class StringExtension
             var i = 1;
             foreach (var piece in pieces)
             {
-                values.Add((i++).ToString(), piece);
+                var number = Regex.Match(sintax, $@"\b{Regex.Escape(piece)}\s*\(\s*(-?\d+)\s*\)");
+                values.Add(number.Success ? number.Groups[1].Value : i.ToString(), piece);
+                i++;
             }
         }
 

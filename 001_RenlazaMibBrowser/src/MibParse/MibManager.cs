@@ -108,7 +108,7 @@ public partial class MibManager : IMibManager
     /// <param name="fileName"></param>
     private void ProcessMIB(string fileName)
     {
-        using (Stream stream = File.Open(fileName, FileMode.Open))
+        using (Stream stream = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
         {
             // GetDependencies must run last because its reader closes the stream when disposed.
             Parse(stream);
@@ -174,7 +174,7 @@ public partial class MibManager : IMibManager
         var regex = new Regex(pattern);
         var matches = regex.Matches(segment);
         Modules.AddRange(from Match match in matches
-                         where !Modules.Exists(u => u.Definition == match.Groups[1].Value)
+                         where !Modules.Exists(u => u.Definition == match.Groups[1].Value.Trim())
                          select new Module()
                                 {
                                     // Name records the file the clause came from, not the imported

@@ -116,6 +116,10 @@ public partial class MibControl : UserControl
                 };
                 items[node.Oid] = item;
             }
+            else
+            {
+                continue;
+            }
 
             var parts = node.Oid.Split ('.');
 

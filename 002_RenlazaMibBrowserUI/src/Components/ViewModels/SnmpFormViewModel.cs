@@ -41,16 +41,8 @@ public class SnmpFormViewModel : INotifyPropertyChanged, INotifyDataErrorInfo
         set
         {
             PrivateDevicePort = value;
-            // A null or non-positive port is stored without a notification or a check, and only
-            // values above zero reach the range check.
-            if (value is not null)
-            {
-                if (PrivateDevicePort > 0)
-                {
-                    OnPropertyChanged(nameof(Port));
-                    ValidateProperty(value);
-                }
-            }
+            OnPropertyChanged(nameof(Port));
+            ValidateProperty(value);
         }
     }
     public string SnmpVersion { get; set; }
@@ -119,6 +111,7 @@ public class SnmpFormViewModel : INotifyPropertyChanged, INotifyDataErrorInfo
         if (Errors.ContainsKey(propertyName!))
         {
             Errors.Remove(propertyName!);
+            ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(propertyName));
         }
 
         if (results.Count > 0)
