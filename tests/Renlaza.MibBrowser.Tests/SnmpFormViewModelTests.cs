@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using Renlaza.MibBrowser.UI.Components.ViewModels;
 
 namespace Renlaza.MibBrowser.Tests;
