@@ -36,13 +36,13 @@ public partial class MibControl : UserControl
         SelectedItemChanged?.Invoke(this, e);
     }
 
-    public async Task ImportMibs(string[] filesNames) 
+    public async Task ImportMibs(string[] fileNames) 
     {
         try
         {
             // Any failure from loading onward is caught below, so this method either fills the
             // tree completely or leaves it empty.
-            this.MibManager.LoadMibFiles(filesNames);
+            this.MibManager.LoadMibFiles(fileNames);
 
             var modules = this.MibManager.GetAllModules();
             MibTreeView.Items.Clear();

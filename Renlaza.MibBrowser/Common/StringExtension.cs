@@ -10,7 +10,7 @@ namespace Renlaza.MibBrowser.Common;
 
 public static class StringExtension
 {
-    public static Dictionary<string, string>? GetEnumValues(this string sintax)
+    public static Dictionary<string, string>? GetEnumValues(this string syntax)
     {
         Dictionary<string, string> values = null;
         var cleanedStr = string.Empty;
@@ -18,7 +18,7 @@ public static class StringExtension
         // "INTEGER { up(1), down(2) }" becomes "INTEGER  up down ". Splitting and removing the
         // empty pieces and the first word leaves up and down, each keyed by the number written
         // after it in the syntax, or by its position when it has none.
-        cleanedStr = Regex.Replace(sintax, @"[^0-9a-zA-Z: -]+[(0-9)]*", "");
+        cleanedStr = Regex.Replace(syntax, @"[^0-9a-zA-Z: -]+[(0-9)]*", "");
         var pieces = cleanedStr.Split(" ");
         // Two pieces or fewer return null, not an empty dictionary.
         if (pieces.Length > 2)
@@ -28,7 +28,7 @@ public static class StringExtension
             var i = 1;
             foreach (var piece in pieces)
             {
-                var number = Regex.Match(sintax, $@"\b{Regex.Escape(piece)}\s*\(\s*(-?\d+)\s*\)");
+                var number = Regex.Match(syntax, $@"\b{Regex.Escape(piece)}\s*\(\s*(-?\d+)\s*\)");
                 values.Add(number.Success ? number.Groups[1].Value : i.ToString(), piece);
                 i++;
             }

@@ -62,12 +62,12 @@ public partial class MibManager : IMibManager
     //We save the mibs to our libraries, with this we could ensure the files will be parsed correctly
     public void SaveMib(string fileName)
     {
-        var pathDestine = Path.Combine(BasePath, Path.GetFileName(fileName));
+        var destinationPath = Path.Combine(BasePath, Path.GetFileName(fileName));
         // A stored file with the same name is kept, not overwritten, so a changed file under an
         // existing name is not refreshed.
-        if (!File.Exists(pathDestine))
+        if (!File.Exists(destinationPath))
         {
-            File.Copy(fileName, pathDestine);
+            File.Copy(fileName, destinationPath);
         }
     }
 
@@ -262,8 +262,8 @@ public partial class MibManager : IMibManager
         {
             // Substring wildcard: SNMPv2-TC matches SNMPv2-TC.txt but also any file name
             // containing it, in any subfolder.
-            var patch = $"*{dependency}*.*";
-            var dependents = Directory.GetFiles(basePath, patch, SearchOption.AllDirectories);
+            var pattern = $"*{dependency}*.*";
+            var dependents = Directory.GetFiles(basePath, pattern, SearchOption.AllDirectories);
             if (dependents.Length > 0)
             {
                 files.AddRange(dependents.ToList());

@@ -27,13 +27,13 @@ public class SnmpPoller : ISnmpPoller
         // starts.
         provider.Version = discoveryModel.SnmpVersion.ToEnum<SnmpVersion>();
         provider.DiscoveryModel = discoveryModel;
-        var requestV1 = new GetMessage();
+        var request = new GetMessage();
         var address = IPAddress.Parse(discoveryModel.DeviceIP);
-        requestV1.Variables.Add(new Variable(discoveryModel.Oid));
-        VariableList responseV1;
+        request.Variables.Add(new Variable(discoveryModel.Oid));
+        VariableList response;
         try
         {
-            responseV1 = await provider.GetResponseAsync(address, new Variable(discoveryModel.Oid));
+            response = await provider.GetResponseAsync(address, new Variable(discoveryModel.Oid));
         }
         catch (Exception ex)
         {
@@ -42,11 +42,11 @@ public class SnmpPoller : ISnmpPoller
             throw new SnmpDiscoveryException(ex.Message);
         }
 
-        if (responseV1 != null && responseV1.Count > 0)
+        if (response != null && response.Count > 0)
         {
             // NoSuchObject and NoSuchInstance markers become empty strings, so those OIDs still
             // appear in the list with a blank value.
-            result.AddRange(responseV1.Select(x => x.Value).Cast<Variable>()
+            result.AddRange(response.Select(x => x.Value).Cast<Variable>()
                 .Select(item => new {item, value = item.Value is NoSuchObject or NoSuchInstance ? "" : item.Value.ToString()})
                 .Select(i => new SnmpItem
                              {

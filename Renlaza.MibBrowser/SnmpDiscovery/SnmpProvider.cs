@@ -27,7 +27,7 @@ public class SnmpProvider
         Manager = new Manager();
     }
 
-    public async Task<VariableList> GetResponseAsync(IPAddress address, Variable var)
+    public async Task<VariableList> GetResponseAsync(IPAddress address, Variable variable)
     {
         VariableList variableList = null;
         using (SnmpSocket client = new SnmpSocket(Manager))
@@ -36,9 +36,9 @@ public class SnmpProvider
             {
                 client.ReceiveTimeout = (int)Timeout.TotalMilliseconds;
                 // The blocking Walk runs on a thread pool thread so the awaiting caller is not
-                // blocked; it starts at var.Id and passes both the community and the security from
-                // GetSecurity.
-                variableList = await Task.Run(() => client.Walk(var.Id, Version, DiscoveryModel.Community, GetSecurity(), new IPEndPoint(address, Port),0));
+                // blocked; it starts at variable.Id and passes both the community and the security
+                // from GetSecurity.
+                variableList = await Task.Run(() => client.Walk(variable.Id, Version, DiscoveryModel.Community, GetSecurity(), new IPEndPoint(address, Port),0));
             }
             finally
             {
