@@ -18,7 +18,7 @@ public partial class App : Application
     
     public App ( )
     {
-        base.DispatcherUnhandledException += new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(App_DispatcherUnhandledException);
+        DispatcherUnhandledException += App_DispatcherUnhandledException;
     }
 
     public IServiceProvider ServiceProvider { get; private set; }

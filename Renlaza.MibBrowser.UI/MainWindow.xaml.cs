@@ -39,7 +39,6 @@ public partial class MainWindow : Window
         MibControlInstance.LoadDefaultMibs();
 
         MenuControlInstance.MibControl = MibControlInstance;
-        MenuControlInstance.MibControl = MibControlInstance;
 
         // The detail panel and the menu both receive references here because the menu resets the
         // panel whenever MIBs are reloaded.

@@ -13,12 +13,11 @@ public static class StringExtension
     public static Dictionary<string, string>? GetEnumValues(this string syntax)
     {
         Dictionary<string, string> values = null;
-        var cleanedStr = string.Empty;
         // Drops punctuation together with the digits and parentheses after it. For example,
         // "INTEGER { up(1), down(2) }" becomes "INTEGER  up down ". Splitting and removing the
         // empty pieces and the first word leaves up and down, each keyed by the number written
         // after it in the syntax, or by its position when it has none.
-        cleanedStr = Regex.Replace(syntax, @"[^0-9a-zA-Z: -]+[(0-9)]*", "");
+        var cleanedStr = Regex.Replace(syntax, @"[^0-9a-zA-Z: -]+[(0-9)]*", "");
         var pieces = cleanedStr.Split(" ");
         // Two pieces or fewer return null, not an empty dictionary.
         if (pieces.Length > 2)

@@ -266,7 +266,7 @@ public partial class MibManager : IMibManager
             var dependents = Directory.GetFiles(basePath, pattern, SearchOption.AllDirectories);
             if (dependents.Length > 0)
             {
-                files.AddRange(dependents.ToList());
+                files.AddRange(dependents);
             }
         }
 
